@@ -1819,7 +1819,7 @@ namespace BackupUtility
 
 				string _LogFileName = FileName;
 
-				int index = _LogFileName.LastIndexOf("\\");
+				int index = _LogFileName.LastIndexOf(Path.DirectorySeparatorChar);
 				int index2 = _LogFileName.LastIndexOf(".");
 				index2 = index2 - index;
 				_LogFileName = _LogFileName.Substring(index, index2);
@@ -1830,7 +1830,7 @@ namespace BackupUtility
 			{
 				string _LogFileName = FileName;
 
-				int index = _LogFileName.LastIndexOf("\\");
+				int index = _LogFileName.LastIndexOf(Path.DirectorySeparatorChar);
 				int index2 = _LogFileName.LastIndexOf(".");
 				index2 = index2 - index;
 				_LogFileName = _LogFileName.Substring(index, index2);

@@ -190,7 +190,7 @@ namespace BackupUtility
 		{
 			string FileName;  
 			FileName = f1.FileName;
-			int i = FileName.LastIndexOf("\\");
+			int i = FileName.LastIndexOf(Path.DirectorySeparatorChar);
 			int j = FileName.LastIndexOf(".");
 			j-=i;
 			FileName =FileName.Substring(i,j);
@@ -238,7 +238,7 @@ namespace BackupUtility
 		private void btnMoreBackupDataInformation_Click(object sender, System.EventArgs e)
 		{
 			RFName1 = f1.FileName;
-			int i = RFName1.LastIndexOf("\\");
+			int i = RFName1.LastIndexOf(Path.DirectorySeparatorChar);
 			int j = RFName1.LastIndexOf(".");
 			j-=i;
 			RFName1 = RFName1.Substring(i+1,j-1);
