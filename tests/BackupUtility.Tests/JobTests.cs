@@ -108,6 +108,7 @@ public class JobTests
 			{
 				restore window = device.OpenRestore(wpb, dialogs);
 				Assert.Contains("Do you want to close those programs?", dialogs.Messages.Single());
+				Assert.Equal(new[] { "NK.EXE", "filesys.exe", "device.exe", "gwes.exe", "services.exe", "explorer.exe" }, BackupUtility.Process.GetProcesses().Select(p => p.ToString()));
 				string[] information = Device.Control<ListBox>(window, "listBoxSystem").Items.Cast<string>().ToArray();
 				foreach (string line in new[] { "Language=English", "OS Version=1.8.2.3", "Platform=WP8X4X", "Annotation=registry and EEPROM", "MAC2 address=00:0D:E0:6A:10:02" })
 					Assert.Contains(line, information);
