@@ -1726,6 +1726,7 @@ namespace BackupUtility
 									}
 									msg = "Restore the Micro_SD folder ok (" + restoreitems + "/" + TotalBackupItem + ")";
 									ShowMsg(msg, bSaveLog);
+									restoreitems++;
 									Application.DoEvents();
 								}
 

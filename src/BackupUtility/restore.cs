@@ -210,7 +210,7 @@ namespace BackupUtility
 		private void button2_Click(object sender, System.EventArgs e)
 		{
 			this.Close();	
-			f1.exceitOS=f1.exceitEEPROM=f1.exceitReg = f1.exceitSRAM = f1.exceitSystemdisk=false;
+			f1.exceitOS=f1.exceitEEPROM=f1.exceitReg = f1.exceitSRAM = f1.exceitSystemdisk=f1.exceitMicroSD=false;
 			System.IO.Directory.Delete(@"\Micro_SD\BackupFileTemp1", true);
 		}
 

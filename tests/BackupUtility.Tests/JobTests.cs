@@ -210,6 +210,7 @@ public class JobTests
 			Assert.False(Directory.Exists("/Micro_SD/BackupFileTemp1"));
 			string log = device.Log(Path.GetFileNameWithoutExtension(wpb) + "_Restore_log.txt");
 			Assert.Contains("Restore is finished", File.ReadAllText(log));
+			Assert.Contains("Restore the System_Disk ok (5/5)", File.ReadAllText(log));
 			File.Delete(log);
 		}
 	}
@@ -243,7 +244,7 @@ public class JobTests
 	{
 		using (Device device = new Device())
 		{
-			string wpb = device.Backup("cancel", "chkSRAM", "chkSystem_Disk", "chkMicroSD");
+			string wpb = device.Backup("cancel", "chkSRAM", "chkSystem_Disk");
 			using (Dialogs dialogs = new Dialogs(null))
 			{
 				restore window = device.OpenRestore(wpb, dialogs);
@@ -252,6 +253,9 @@ public class JobTests
 				Assert.False(window.Visible);
 				Assert.False(Directory.Exists("/Micro_SD/BackupFileTemp1"));
 			}
+			wpb = device.Backup("no Micro_SD", "chkSRAM", "chkSystem_Disk", "chkMicroSD");
+			using (Dialogs dialogs = new Dialogs(null))
+				Assert.False(Device.Control<CheckBox>(device.OpenRestore(wpb, dialogs), "chkMicroSD").Enabled);
 		}
 	}
 }
