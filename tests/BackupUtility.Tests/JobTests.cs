@@ -209,8 +209,9 @@ public class JobTests
 			Assert.False(File.Exists("/System_Disk/Tests/added.txt"));
 			Assert.False(Directory.Exists("/Micro_SD/BackupFileTemp1"));
 			string log = device.Log(Path.GetFileNameWithoutExtension(wpb) + "_Restore_log.txt");
-			Assert.Contains("Restore is finished", File.ReadAllText(log));
-			Assert.Contains("Restore the System_Disk ok (5/5)", File.ReadAllText(log));
+			string restored = File.ReadAllText(log);
+			Assert.Contains("Restore is finished", restored);
+			Assert.Contains("Restore the System_Disk ok (5/5)", restored);
 			File.Delete(log);
 		}
 	}
