@@ -346,10 +346,10 @@ namespace BackupUtility
             {
 				if (XWBoard)
 				{
-					if (p < 31)
+					if (p < 32)
 						i = 0x20000;
 					else
-						i = 0;
+						i = -0x2000;
 				}
 				else
 				{
@@ -659,6 +659,7 @@ namespace BackupUtility
 			catch (System.Exception e)
 			{
 				System.Windows.Forms.MessageBox.Show(e.Message);
+				throw;
 			}
 
 		}
@@ -764,6 +765,7 @@ namespace BackupUtility
 		#region Backup
 		public void backup()
 		{
+			StreamWriter sw2 = null;
 			try
 			{
 				this.ControlBox = false;
@@ -802,7 +804,7 @@ namespace BackupUtility
 
 				//save old settings in backup.ini
 				FileStream fs2 = new FileStream(backupData + @"\backup.ini", FileMode.Create);
-				StreamWriter sw2 = new StreamWriter(fs2);
+				sw2 = new StreamWriter(fs2);
 				sw2.WriteLine("[Note]");
 				sw2.WriteLine("Note=" + Note);
 
@@ -1162,6 +1164,11 @@ namespace BackupUtility
 			}
 			catch (System.Exception e)
 			{
+				if (sw2 != null)
+					sw2.Close();
+				if (Directory.Exists(@"\Micro_SD\BackupFileTemp"))
+					Directory.Delete(@"\Micro_SD\BackupFileTemp", true);
+				this.ControlBox = true;
 				LoadAllMessagetoFile(getCurrDir() + @"\" + BackupFileName + "_Backup_log.txt");
 				System.Windows.Forms.MessageBox.Show(e.Message);
 			}
@@ -1483,9 +1490,9 @@ namespace BackupUtility
 					DialogResult dr = DialogResult.Yes;
 					if (moduletype() != restorePlatform)
 					{
-						if (moduletype().Substring(5, 1) != "x")
+						if (moduletype().Length > 5 && moduletype().Substring(5, 1) != "x")
 						{
-							if (moduletype().Substring(5, 1) == restorePlatform.Substring(5, 1))
+							if (restorePlatform.Length > 5 && moduletype().Substring(5, 1) == restorePlatform.Substring(5, 1))
 							{
 								dr = MessageBox.Show("The platform used on the backup file is different to that of the device. Do you want to continue restoring these items? \nbackup file platform=" + restorePlatform + "\nDevice platform=" + moduletype(), "Warning !", MessageBoxButtons.YesNo, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
 								if (dr == DialogResult.No)
@@ -1641,7 +1648,7 @@ namespace BackupUtility
 								msg10 = "Restore the eboot and os fail\n";
 							}
 
-							msg = "Restore the eboot and os ok (" + restoreitems + "/" + TotalBackupItem + ")";
+							msg = msg10.Trim() + " (" + restoreitems + "/" + TotalBackupItem + ")";
 							ShowMsg(msg, bSaveLog);
 							restoreitems++;
 						}
@@ -1657,7 +1664,7 @@ namespace BackupUtility
 								err = er;
 								msg3Reg = "Restore the Registry fail\n";
 							}
-							msg = "Restore the Registry ok (" + restoreitems + "/" + TotalBackupItem + ")";
+							msg = msg3Reg.Trim() + " (" + restoreitems + "/" + TotalBackupItem + ")";
 							ShowMsg(msg, bSaveLog);
 							restoreitems++;
 						}
@@ -1673,7 +1680,7 @@ namespace BackupUtility
 								err = er;
 								msg2Eboot = "Restore the EEPROM fail\n";
 							}
-							msg = "Restore the EEPROM ok (" + restoreitems + "/" + TotalBackupItem + ")";
+							msg = msg2Eboot.Trim() + " (" + restoreitems + "/" + TotalBackupItem + ")";
 							ShowMsg(msg, bSaveLog);
 							restoreitems++;
 						}
@@ -1688,7 +1695,7 @@ namespace BackupUtility
 							{
 								msg4SRAM = "Restore the SRAM fail\n";
 							}
-							msg = "Restore the SRAM ok (" + restoreitems + "/" + TotalBackupItem + ")";
+							msg = msg4SRAM.Trim() + " (" + restoreitems + "/" + TotalBackupItem + ")";
 							ShowMsg(msg, bSaveLog);
 							restoreitems++;
 						}
@@ -1990,6 +1997,7 @@ namespace BackupUtility
 				if (hWhereDevice != (IntPtr)0x00000000)
 				{
 					DeactivateDevice(hWhereDevice);
+					hWhereDevice = (IntPtr)0x00000000;
 				}
 			}
 
@@ -2009,7 +2017,7 @@ namespace BackupUtility
 					{
 						e = e;
 					}
-					ShowProgress((j / i) * 100);
+					ShowProgress(j * 100 / i);
 				}
 
 			}
@@ -2036,7 +2044,7 @@ namespace BackupUtility
 							e = e;
 						}
 					}
-					ShowProgress((j / i) * 100);
+					ShowProgress(j * 100 / i);
 				}
 			}
 			catch (System.Exception e)
@@ -2062,7 +2070,7 @@ namespace BackupUtility
 							e = e;
 						}
 					}
-					ShowProgress((j / i) * 100);
+					ShowProgress(j * 100 / i);
 				}
 			}
 			catch (System.Exception e)
@@ -2090,7 +2098,7 @@ namespace BackupUtility
 					System.Console.WriteLine(e.Message);
 				}
 
-				ShowProgress((j / i) * 100);
+				ShowProgress(j * 100 / i);
 			}
 			int blah = pac_RegDeleteKey("HKEY_LOCAL_MACHINE\\Software\\Microsoft\\Shell");
 			blah.ToString();
@@ -2103,7 +2111,7 @@ namespace BackupUtility
 			{
 				try
 				{
-					if ((keyname2[j] != "Builtin") && (keyname2[j] != "active"))
+					if ((string.Compare(keyname2[j], "Builtin", StringComparison.OrdinalIgnoreCase) != 0) && (string.Compare(keyname2[j], "active", StringComparison.OrdinalIgnoreCase) != 0))
 					{
 						pac_RegDeleteKey("HKEY_LOCAL_MACHINE\\Drivers\\" + keyname2[j]);
 					}
@@ -2113,7 +2121,7 @@ namespace BackupUtility
 					e = e;
 					System.Console.WriteLine(e.Message);
 				}
-				ShowProgress((j / i) * 100);
+				ShowProgress(j * 100 / i);
 			}
 
 			RegistryKey hk9 = Registry.LocalMachine.OpenSubKey("Comm", true);
@@ -2134,7 +2142,7 @@ namespace BackupUtility
 					e = e;
 					System.Console.WriteLine(e.Message);
 				}
-				ShowProgress((j / i) * 100);
+				ShowProgress(j * 100 / i);
 			}
 			Registry.LocalMachine.Close();
 		}

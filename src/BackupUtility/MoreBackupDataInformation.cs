@@ -94,9 +94,9 @@ namespace BackupUtility
             if (e.Node.Text == "System Setting")
             {
                 if (DisplayResdution != null) ShowMsg(DisplayResdution, false);
-                ShowMsg(TaskBarHide, false);
-                ShowMsg(TaskBarOnTop, false);
-                ShowMsg(HTTPDocumentRootDirectory, false);
+                if (TaskBarHide != null) ShowMsg(TaskBarHide, false);
+                if (TaskBarOnTop != null) ShowMsg(TaskBarOnTop, false);
+                if (HTTPDocumentRootDirectory != null) ShowMsg(HTTPDocumentRootDirectory, false);
             }
             if (e.Node.Text == "LAN1")
             {
@@ -122,21 +122,22 @@ namespace BackupUtility
             }
             if (e.Node.Text == "Access")
             {
-                ShowMsg(FTPservice, false);
-                ShowMsg(FTPAllowAnonymous, false);
-                ShowMsg(FTPAllowAnonymousUpload, false);
-                ShowMsg(FTPDownloadDirectory, false);
+                if (FTPservice != null) ShowMsg(FTPservice, false);
+                if (FTPAllowAnonymous != null) ShowMsg(FTPAllowAnonymous, false);
+                if (FTPAllowAnonymousUpload != null) ShowMsg(FTPAllowAnonymousUpload, false);
+                if (FTPDownloadDirectory != null) ShowMsg(FTPDownloadDirectory, false);
             }
             if (e.Node.Text == "AutonExecution")
             {
                 for (i = 0; i < 10; i++)
                 {
-                    ShowMsg(program[i], false);
+                    if (program[i] != null) ShowMsg(program[i], false);
                 }
                 
             }
             for (i = 0; i < Convert.ToInt32(SlotCount); i++)
             {
+                if (SlotModule[i] == null) continue;
                 msg = SlotModule[i].Substring(5);
                 if (msg == "= ") msg = "=NULL";
                 if (e.Node.Text == "Slot" + i.ToString()) ShowMsg("Module name" + msg, false);
@@ -144,8 +145,8 @@ namespace BackupUtility
             }
             if (e.Node.Text == "System Memory Setting")
             {
-                ShowMsg(AllocatedStorageMemory, false);
-                ShowMsg(AllocatedProgramMemory, false);
+                if (AllocatedStorageMemory != null) ShowMsg(AllocatedStorageMemory, false);
+                if (AllocatedProgramMemory != null) ShowMsg(AllocatedProgramMemory, false);
             }
         }
 
@@ -365,7 +366,7 @@ namespace BackupUtility
 
             for (int i = 0; i < Convert.ToInt32(SlotCount); i++)
             {
-                if (Platform.Substring(0, 4) == "WP-5")
+                if (Platform.StartsWith("WP-5"))
                 {
                     slotNode.Nodes.Add("XWboard:");
                 }
@@ -375,7 +376,7 @@ namespace BackupUtility
                 }
                 
             }
-            if (TotalComPort != 0)
+            if (TotalComPort != 0 && SlotComPorName.Length >= 3)
             {
                 TreeNode msNode = node.Nodes.Add("Multi-serial port wizard");
                 int j = 1;//COMn
@@ -383,10 +384,10 @@ namespace BackupUtility
                 if (SlotComPorName.Substring(0, 3) != "MSA") j = 6;
                 for (int i = 0; i < Convert.ToInt32(SlotCount); i++)
                 {
-                    if (SlotModule[i].Length > 7)
+                    if (SlotModule[i] != null && SlotModule[i].Length > 7)
                     {
                         //FullModule
-                        if (SlotModule[i].Substring(6, 4) == "8114" || SlotModule[i].Substring(6, 4) == "8144" || SlotModule[i].Substring(6, 4) == "8112" || SlotModule[i].Substring(6, 4) == "8142")
+                        if (SlotModule[i].Substring(6).StartsWith("8114") || SlotModule[i].Substring(6).StartsWith("8144") || SlotModule[i].Substring(6).StartsWith("8112") || SlotModule[i].Substring(6).StartsWith("8142"))
                         {
                             TreeNode dchNode = msNode.Nodes.Add("Slot" + i.ToString() + SlotModule[i].Substring(5));
                             for (int l = 0; l < SlotComPortNumber[i]; l++)
@@ -402,7 +403,7 @@ namespace BackupUtility
                                 }
                             }
                         }
-                        else if (SlotModule[i].Substring(6, 5) == "XW507" || SlotModule[i].Substring(6, 5) == "XW509" || SlotModule[i].Substring(6, 5) == "XW511" || SlotModule[i].Substring(6, 5) == "XW506")// For sedna                        
+                        else if (SlotModule[i].Substring(6).StartsWith("XW507") || SlotModule[i].Substring(6).StartsWith("XW509") || SlotModule[i].Substring(6).StartsWith("XW511") || SlotModule[i].Substring(6).StartsWith("XW506"))// For sedna                        
                         {
                             TreeNode dchNode = msNode.Nodes.Add("XWboard:" + SlotModule[i]);
                             for (int l = 0; l < SlotComPortNumber[i]; l++)

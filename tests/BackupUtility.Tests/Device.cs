@@ -108,6 +108,12 @@ public sealed class Device : IDisposable
 			init.SetValue("Launch81", value);
 	}
 
+	public static void SetHWID(string value)
+	{
+		using (RegistryKey moduleType = Registry.LocalMachine.OpenSubKey("HARDWARE\\MODULETYPE", true))
+			moduleType.SetValue("HWID", value);
+	}
+
 	public static object Launch81
 	{
 		get

@@ -146,6 +146,13 @@ public class JobTests
 		using (Device device = new Device())
 		{
 			string wpb = device.Backup("note", "chkSRAM", "chkSystem_Disk", "chkMicroSD");
+			using (ZipFile zip = ZipFile.Read(wpb))
+			{
+				// As from a device with one start-up program and an I-8041 in slot 1.
+				string[] ini = Encoding.UTF8.GetString(Entry(zip, "backup.ini")).Split('\n');
+				zip.UpdateEntry("backup.ini", string.Join("\n", ini.Where(line => !line.StartsWith("program") || line.StartsWith("program1=")).Select(line => line.Replace("Slot1=87017", "Slot1=8041"))));
+				zip.Save();
+			}
 			using (Dialogs dialogs = new Dialogs(null))
 				Device.Click(device.OpenRestore(wpb, dialogs), "btnMoreBackupDataInformation");
 			MoreBackupDataInformation more = device.Form.OwnedForms.Single(f => f.Visible).OwnedForms.OfType<MoreBackupDataInformation>().Single();
@@ -162,7 +169,8 @@ public class JobTests
 
 			Assert.Equal(new[] { "File name=" + Path.GetFileNameWithoutExtension(wpb) }, select(root));
 			Assert.Equal(new[] { "Module name=8114" }, select(node("Slot0")));
-			Assert.Equal(new[] { "Module name=87017" }, select(node("Slot1")));
+			Assert.Equal(new[] { "Module name=8041" }, select(node("Slot1")));
+			Assert.StartsWith("Program1=" + Device.Launch81, select(node("AutonExecution")).Single());
 			Assert.Equal(new[] { "Module name=NULL" }, select(node("Slot2")));
 			string[] lan1 = select(node("LAN1"));
 			Assert.Equal("LAN1 DHCP=OFF", lan1[0]);

@@ -47,6 +47,31 @@ public class RuleTests
 	}
 
 	[Fact]
+	public void EEPROMRestoreOnAnXWBoardWritesEachPageWhereBackupReadIt()
+	{
+		using (Device device = new Device())
+		{
+			string file = Path.Combine(device.Folder, "EEPROM.byte");
+			uint[] addresses = { 0x21E00, 0x21F00, 0x0100 };
+			foreach (uint address in addresses)
+				Device.Write(address, 1, (byte)(address >> 8));
+			Device.SetHWID("WP5XXX");
+			try
+			{
+				device.Form.BackUpEEPROM(file);
+				foreach (uint address in addresses)
+					Device.Write(address, 1, 0);
+				device.Form.RestoreEEPROM(file, false);
+			}
+			finally
+			{
+				Device.SetHWID("WP8X4X");
+			}
+			Assert.Equal(addresses.Select(address => (byte)(address >> 8)), addresses.Select(address => Device.Read(address, 1, 1)[0]));
+		}
+	}
+
+	[Fact]
 	public void ReadSlotAsksTheSerialModuleItsNameOverTheUART()
 	{
 		using (Device device = new Device())
