@@ -94,9 +94,9 @@ namespace BackupUtility
             if (e.Node.Text == "System Setting")
             {
                 if (DisplayResdution != null) ShowMsg(DisplayResdution, false);
-                if (TaskBarHide != null) ShowMsg(TaskBarHide, false);
-                if (TaskBarOnTop != null) ShowMsg(TaskBarOnTop, false);
-                if (HTTPDocumentRootDirectory != null) ShowMsg(HTTPDocumentRootDirectory, false);
+                ShowMsg(TaskBarHide, false);
+                ShowMsg(TaskBarOnTop, false);
+                ShowMsg(HTTPDocumentRootDirectory, false);
             }
             if (e.Node.Text == "LAN1")
             {
@@ -122,16 +122,16 @@ namespace BackupUtility
             }
             if (e.Node.Text == "Access")
             {
-                if (FTPservice != null) ShowMsg(FTPservice, false);
-                if (FTPAllowAnonymous != null) ShowMsg(FTPAllowAnonymous, false);
-                if (FTPAllowAnonymousUpload != null) ShowMsg(FTPAllowAnonymousUpload, false);
-                if (FTPDownloadDirectory != null) ShowMsg(FTPDownloadDirectory, false);
+                ShowMsg(FTPservice, false);
+                ShowMsg(FTPAllowAnonymous, false);
+                ShowMsg(FTPAllowAnonymousUpload, false);
+                ShowMsg(FTPDownloadDirectory, false);
             }
             if (e.Node.Text == "AutonExecution")
             {
                 for (i = 0; i < 10; i++)
                 {
-                    if (program[i] != null) ShowMsg(program[i], false);
+                    ShowMsg(program[i], false);
                 }
                 
             }
@@ -145,8 +145,8 @@ namespace BackupUtility
             }
             if (e.Node.Text == "System Memory Setting")
             {
-                if (AllocatedStorageMemory != null) ShowMsg(AllocatedStorageMemory, false);
-                if (AllocatedProgramMemory != null) ShowMsg(AllocatedProgramMemory, false);
+                ShowMsg(AllocatedStorageMemory, false);
+                ShowMsg(AllocatedProgramMemory, false);
             }
         }
 
@@ -421,6 +421,7 @@ namespace BackupUtility
         }//MoreBackupDataInformation_Load
         public void ShowMsg(string Msg, bool bsavelog)
         {
+            if (Msg == null) return;
             lbMsg1.Items.Add(Msg);
 
             if (bsavelog == true)
