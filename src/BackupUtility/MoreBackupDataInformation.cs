@@ -6,7 +6,7 @@ using System.Text;
 using System.Windows.Forms;
 using System.IO;
 using Ionic.Zip;
-using PACDotNet;
+using PACNET;
 
 public class TStringList : ArrayList
 {

@@ -184,12 +184,3 @@ namespace PACNET
 		}
 	}
 }
-
-namespace PACDotNet
-{
-	// The SDK's other namespace: MoreBackupDataInformation imports it and uses nothing in it, and
-	// a referenced assembly shows a namespace only when a type stands in it.
-	internal static class Namespace
-	{
-	}
-}
