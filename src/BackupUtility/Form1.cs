@@ -303,7 +303,7 @@ namespace BackupUtility
 
 				TIniFile Inif = null;
 				Inif = new TIniFile(@"\Micro_SD\BackupFileTemp1\backup.ini");
-				s = Inif.ReadString("OS", TIniFile.KeyName.OSVersion, "false");
+				s = Inif.ReadString("OS", "OSVersion", "false");
 				if (s != "false")
 				{
 					OsVerion = s;
@@ -1340,17 +1340,17 @@ namespace BackupUtility
 					res1.Owner = this;
 					res1.Show();
 
-					s = Inif.ReadString("MUI", TIniFile.KeyName.Language, "false");
+					s = Inif.ReadString("MUI", "Language", "false");
 					if (s != "false")
 					{
 						res1.ShowMsg("Language=" + s, bSaveLog);
 					}
-					s = Inif.ReadString("OS", TIniFile.KeyName.OSVersion, "false");
+					s = Inif.ReadString("OS", "OSVersion", "false");
 					if (s != "false")
 					{
 						res1.ShowMsg("OS Version=" + s, bSaveLog);
 					}
-					s = Inif.ReadString("OS", TIniFile.KeyName.SN, "false");
+					s = Inif.ReadString("OS", "SN", "false");
 					if (s != "false")
 					{
 						res1.ShowMsg("64-bit Searial Number=" + s, bSaveLog);
@@ -1409,31 +1409,31 @@ namespace BackupUtility
 					string s = null;
 
 
-					s = Inif1.ReadString("BackUpDataPath", TIniFile.KeyName.Path, "false");
+					s = Inif1.ReadString("BackUpDataPath", "Path", "false");
 					if (s != "false")
 					{
 						backupData = s;
 					}
 
-					s = Inif1.ReadString("MUI", TIniFile.KeyName.Language, "false");
+					s = Inif1.ReadString("MUI", "Language", "false");
 					if (s != "false")
 					{
 						restoreData = s;
 					}
 
-					s = Inif1.ReadString("OS", TIniFile.KeyName.OSVersion, "false");
+					s = Inif1.ReadString("OS", "OSVersion", "false");
 					if (s != "false")
 					{
 						OSverss = s;
 					}
 
-					s = Inif1.ReadString("OS", TIniFile.KeyName.SN, "false");
+					s = Inif1.ReadString("OS", "SN", "false");
 					if (s != "false")
 					{
 						restoreSN = s;
 					}
 
-					s = Inif1.ReadString("Registry", TIniFile.KeyName.Path, "false");
+					s = Inif1.ReadString("Registry", "Path", "false");
 					if (s != "false")
 					{
 						registryPath = s;

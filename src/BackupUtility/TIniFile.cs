@@ -9,17 +9,6 @@ namespace BackupUtility
 	/// </summary>
 	public class TIniFile
 	{
-		/// <summary>
-		/// key names that Form1.backup writes in backup.ini
-		/// </summary>
-		public class KeyName
-		{
-			public const string OSVersion = "OSVersion";
-			public const string Language = "Language";
-			public const string SN = "SN";
-			public const string Path = "Path";
-		}
-
 		private string FileName;
 		private TStringList Lines = new TStringList();
 

@@ -14,7 +14,7 @@ public class RuleTests
 		string file = Path.GetTempFileName();
 		File.WriteAllText(file, "[OS]\r\nsn=A-1\r\nPlatform=WP8X4X\r\n[TheModuleOnSlot]\r\nSlot2= \r\n[Slot]\r\nslot0=8114\r\nslot1=87017\r\n");
 		TIniFile ini = new TIniFile(file);
-		Assert.Equal("A-1", ini.ReadString("os", TIniFile.KeyName.SN, "false"));
+		Assert.Equal("A-1", ini.ReadString("os", "SN", "false"));
 		Assert.Equal(" ", ini.ReadString("TheModuleOnSlot", "Slot2", "false"));
 		Assert.Equal("false", ini.ReadString("OS", "Slot2", "false"));
 		ini.DeleteKey("OS", "PLATFORM");
