@@ -535,7 +535,6 @@ namespace BackupUtility
 
 			if (System.IO.Directory.Exists(@"\system_disk"))
 			{
-				string fileName = "test.txt";
 				string sourcePath = @"\system_disk";
 				string targetPath = targetPath1 + @"\";
 
@@ -593,7 +592,6 @@ namespace BackupUtility
 
 		public void RestoreEbootAndOs(string targetPath)
 		{
-			string n = HardwareID();
 		}
 
 		public void BackUpEbootAndOs(string targetPath)
@@ -719,7 +717,7 @@ namespace BackupUtility
 
 						for (i = 0; i < 256; i++)
 						{
-							b[i] = (byte)d[p, i];
+							b[i] = d[p, i];
 						}
 
 						Memory.WriteMemory((uint)((p * 0x100) + offset), b, (uint)b.Length, 1);
@@ -745,7 +743,7 @@ namespace BackupUtility
 
 						for (i = 0; i < 256; i++)
 						{
-							b[i] = (byte)d[p, i];
+							b[i] = d[p, i];
 						}
 
 						Memory.WriteMemory((uint)((p * 0x100) + offset), b, (uint)b.Length, 1);
@@ -784,8 +782,7 @@ namespace BackupUtility
 					this.ControlBox = true;
 					return;
 				}
-				string backupData = "";
-				backupData = @"\Micro_SD\BackupFileTemp";
+				string backupData = @"\Micro_SD\BackupFileTemp";
 				System.IO.Directory.CreateDirectory(@"\Micro_SD\BackupFileTemp");
 
 				try
@@ -1242,7 +1239,6 @@ namespace BackupUtility
 				if (openFileDialog1.ShowDialog() == DialogResult.OK)
 				{
 					dr = DialogResult.OK;
-					FileName = "";
 					FileName = openFileDialog1.FileName;
 
 				}
@@ -1255,7 +1251,6 @@ namespace BackupUtility
 			}
 			openFileDialog1.Dispose();
 
-			string bb = FileName;
 			if (dr == DialogResult.OK)
 			{
 				System.IO.Directory.CreateDirectory(@"\Micro_SD\BackupFileTemp1");
@@ -1265,7 +1260,7 @@ namespace BackupUtility
 				panel1.Show();
 
 				this.ControlBox = false;
-				using (ZipFile zip = ZipFile.Read(bb))
+				using (ZipFile zip = ZipFile.Read(FileName))
 				{
 					zip.ExtractProgress += this.ExtractProgress;
 					foreach (ZipEntry entry in zip)
@@ -1579,9 +1574,7 @@ namespace BackupUtility
 					}
 
 
-					string restoreFile;
-
-					restoreFile = "\\Micro_SD\\BackupFileTemp1";
+					string restoreFile = "\\Micro_SD\\BackupFileTemp1";
 
 					panel1.Show();
 
@@ -1886,16 +1879,12 @@ namespace BackupUtility
 
 		private static bool FindReg(string KeyName)
 		{
-			bool flag;
-			flag = PAC_Reg.RegKeyExist(KeyName);
-			return flag;
+			return PAC_Reg.RegKeyExist(KeyName);
 		}
 		private uint GetReg(string KeyName)
 		{
 
-			uint Ret = 0;
-			Ret = PAC_Reg.RegGetDWORD(KeyName);
-			return Ret;
+			return PAC_Reg.RegGetDWORD(KeyName);
 
 		}
 		private static string GetReg(string KeyName, int Length)
@@ -1977,7 +1966,7 @@ namespace BackupUtility
 
 			Driversget.Close();
 
-			IntPtr hWhereDevice = (IntPtr)0x00000000;
+			IntPtr hWhereDevice = IntPtr.Zero;
 
 			for (i = keys.Length; i > 0; i--)
 			{
@@ -1994,10 +1983,10 @@ namespace BackupUtility
 					}
 				}
 				tempReg.Close();
-				if (hWhereDevice != (IntPtr)0x00000000)
+				if (hWhereDevice != IntPtr.Zero)
 				{
 					DeactivateDevice(hWhereDevice);
-					hWhereDevice = (IntPtr)0x00000000;
+					hWhereDevice = IntPtr.Zero;
 				}
 			}
 
@@ -2100,8 +2089,7 @@ namespace BackupUtility
 
 				ShowProgress(j * 100 / i);
 			}
-			int blah = pac_RegDeleteKey("HKEY_LOCAL_MACHINE\\Software\\Microsoft\\Shell");
-			blah.ToString();
+			pac_RegDeleteKey("HKEY_LOCAL_MACHINE\\Software\\Microsoft\\Shell");
 
 			RegistryKey hk2 = Registry.LocalMachine.OpenSubKey("Drivers", true);
 			string[] keyname2 = hk2.GetSubKeyNames();
