@@ -96,7 +96,7 @@ namespace BackupUtility
 		{
 		}
 
-		private void menuItem3_Click(object sender, EventArgs e)
+		private void menuAbout_Click(object sender, EventArgs e)
 		{
 			About aboutwindow = new About();
 			aboutwindow.Owner = this;
@@ -161,7 +161,7 @@ namespace BackupUtility
 			// menuBackupSet
 			// 
 			this.menuBackupSet.Text = "Backup";
-			this.menuBackupSet.Click += new EventHandler(menuItem4_Click);
+			this.menuBackupSet.Click += new EventHandler(menuBackupSet_Click);
 			// 
 			// menuRestore
 			// 
@@ -176,7 +176,7 @@ namespace BackupUtility
 			// menuAbout
 			// 
 			this.menuAbout.Text = "About";
-			this.menuAbout.Click += new EventHandler(menuItem3_Click);
+			this.menuAbout.Click += new EventHandler(menuAbout_Click);
 			// 
 			// labShowProgress
 			// 
@@ -233,7 +233,7 @@ namespace BackupUtility
 		}
 		#endregion
 
-		private void menuItem4_Click(object sender, EventArgs e)
+		private void menuBackupSet_Click(object sender, EventArgs e)
 		{
 			BackupFileName = moduletype() + "-" + GetNowTime();
 
@@ -596,11 +596,11 @@ namespace BackupUtility
 
 		public void BackUpEbootAndOs(string targetPath)
 		{
-			string n = HardwareID();
+			string hwid = HardwareID();
 			//New Model will add here
-			if ((OSvalue(false) >= 1600 && n.Substring(0, 6) == "WP8X4X") ||
-				(OSvalue(false) >= 1300 && n.Substring(0, 5) == "MQ200") ||
-				(OSvalue(false) >= 2200 && n.Substring(0, 4) == "VP57"))
+			if ((OSvalue(false) >= 1600 && hwid.Substring(0, 6) == "WP8X4X") ||
+				(OSvalue(false) >= 1300 && hwid.Substring(0, 5) == "MQ200") ||
+				(OSvalue(false) >= 2200 && hwid.Substring(0, 4) == "VP57"))
 			{
 			}
 			else
@@ -768,14 +768,14 @@ namespace BackupUtility
 			{
 				this.ControlBox = false;
 				this.lbMsg1.Items.Clear();
-				string ff = null;
-				FolderBrowserDialog abc = new FolderBrowserDialog();
-				if (abc.ShowDialog() == DialogResult.OK)
+				string folder = null;
+				FolderBrowserDialog folderBrowser = new FolderBrowserDialog();
+				if (folderBrowser.ShowDialog() == DialogResult.OK)
 				{
-					if (abc.SelectedPath == "")
-						ff = @"\";
+					if (folderBrowser.SelectedPath == "")
+						folder = @"\";
 					else
-						ff = abc.SelectedPath;
+						folder = folderBrowser.SelectedPath;
 				}
 				else
 				{
@@ -788,9 +788,9 @@ namespace BackupUtility
 				try
 				{
 					//Folder must exist before creating the file 
-					if (!Directory.Exists(ff + @"\Backup"))
+					if (!Directory.Exists(folder + @"\Backup"))
 					{
-						System.IO.Directory.CreateDirectory(ff + @"\Backup");
+						System.IO.Directory.CreateDirectory(folder + @"\Backup");
 					}
 				}
 				catch (System.Exception e)
@@ -808,43 +808,43 @@ namespace BackupUtility
 				sw2.WriteLine("[BackUpDataPath]");
 				sw2.WriteLine("Path=" + backupData + @"\");
 
-				uint DeBug = PAC_Reg.RegGetDWORD("HKEY_CURRENT_USER\\MUI\\CurLang");
-				if (DeBug == 0x00000409)
+				uint curLanguage = PAC_Reg.RegGetDWORD("HKEY_CURRENT_USER\\MUI\\CurLang");
+				if (curLanguage == 0x00000409)
 				{
 					sw2.WriteLine("[MUI]");
 					sw2.WriteLine("Language=English");
 				}
-				else if (DeBug == 0x00000419)
+				else if (curLanguage == 0x00000419)
 				{
 					sw2.WriteLine("[MUI]");
 					sw2.WriteLine("Language=Русский");
 				}
-				else if (DeBug == 0x00000407)
+				else if (curLanguage == 0x00000407)
 				{
 					sw2.WriteLine("[MUI]");
 					sw2.WriteLine("Language=Deutsch");
 				}
-				else if (DeBug == 0x0000040c)
+				else if (curLanguage == 0x0000040c)
 				{
 					sw2.WriteLine("[MUI]");
 					sw2.WriteLine("Language=Français");
 				}
-				else if (DeBug == 0x00000410)
+				else if (curLanguage == 0x00000410)
 				{
 					sw2.WriteLine("[MUI]");
 					sw2.WriteLine("Language=Italiano");
 				}
-				else if (DeBug == 0x00000C0A)
+				else if (curLanguage == 0x00000C0A)
 				{
 					sw2.WriteLine("[MUI]");
 					sw2.WriteLine("Language=Español");
 				}
-				else if (DeBug == 0x00000404)
+				else if (curLanguage == 0x00000404)
 				{
 					sw2.WriteLine("[MUI]");
 					sw2.WriteLine("Language=中文");
 				}
-				else if (DeBug == 0x00000804)
+				else if (curLanguage == 0x00000804)
 				{
 					sw2.WriteLine("[MUI]");
 					sw2.WriteLine("Language=简体中文");
@@ -872,12 +872,12 @@ namespace BackupUtility
 				sw2.WriteLine("[SystemSetting]");
 
 
-				string x = HardwareID();
-				if (x == "MQ200")
+				string hwid = HardwareID();
+				if (hwid == "MQ200")
 				{
 					sw2.WriteLine("DisplayResdution=" + GetReg("HKEY_LOCAL_MACHINE\\Drivers\\Display\\MQ200\\CxScreen") + "x" + GetReg("HKEY_LOCAL_MACHINE\\Drivers\\Display\\MQ200\\CyScreen"));
 				}
-				else if (x == "C270W" || x.Substring(0, 4) == "VP57" || x.Substring(0, 4) == "VP35" || (x.Length >= 6 && x.IndexOf("WP8X4X", 0, 6) == 0) || x.IndexOf("WP5XXX", 0, 6) == 0)
+				else if (hwid == "C270W" || hwid.Substring(0, 4) == "VP57" || hwid.Substring(0, 4) == "VP35" || (hwid.Length >= 6 && hwid.IndexOf("WP8X4X", 0, 6) == 0) || hwid.IndexOf("WP5XXX", 0, 6) == 0)
 				{
 					sw2.WriteLine("DisplayResdution=" + GetReg("HKEY_LOCAL_MACHINE\\Drivers\\Display\\Intel\\CxScreen") + "x" + GetReg("HKEY_LOCAL_MACHINE\\Drivers\\Display\\Intel\\CyScreen"));
 				}
@@ -961,7 +961,7 @@ namespace BackupUtility
 				sw2.WriteLine("[TheModuleOnSlot]");
 
 				string[] ModleName = new string[8];
-				if (x == "WP5XXX")
+				if (hwid == "WP5XXX")
 					sw2.WriteLine("SlotCount=1");
 				else
 					sw2.WriteLine("SlotCount=" + Sys.GetSlotCount().ToString());
@@ -969,7 +969,7 @@ namespace BackupUtility
 				for (int slot = 0; slot < Sys.GetSlotCount(); slot++)
 				{
 					sw2.WriteLine("Slot" + slot.ToString() + "=" + ModleName[slot]);
-					if (x == "WP5XXX")
+					if (hwid == "WP5XXX")
 					{
 						break;
 					}
@@ -982,7 +982,7 @@ namespace BackupUtility
 				int slotCount = Sys.GetSlotCount();
 				for (int i = 0; i < slotCount; i++)
 				{
-					if (ModleName[i] != " " && ModleName[i].Length > 2 && x != "WP5XXX")
+					if (ModleName[i] != " " && ModleName[i].Length > 2 && hwid != "WP5XXX")
 					{
 						switch (ModleName[i].Substring(0, 4))
 						{
@@ -1010,7 +1010,7 @@ namespace BackupUtility
 								break;
 						}
 					}
-					else if (x == "WP5XXX")
+					else if (hwid == "WP5XXX")
 					{
 						if (ModleName[i] != " " && ModleName[i].Length > 2)
 						{
@@ -1144,7 +1144,7 @@ namespace BackupUtility
 					zip.CompressionLevel = Ionic.Zlib.CompressionLevel.None;
 					zip.UseZip64WhenSaving = Zip64Option.Never;
 					zip.AddDirectory(@"\Micro_SD\BackupFileTemp");
-					zip.Save(ff + @"\Backup" + @"\" + BackupFileName + ".wpb");
+					zip.Save(folder + @"\Backup" + @"\" + BackupFileName + ".wpb");
 					ShowMsg("Compression is finish", bSaveLog);
 				}
 
@@ -1390,8 +1390,8 @@ namespace BackupUtility
 				string modulePath = getCurrDir();
 				string backupData = @"";
 				string restoreSN = null;
-				string restoreData = @"";
-				string OSverss = null;
+				string restoreLanguage = @"";
+				string restoreOSVersion = null;
 				string registryPath = null;
 				string restorePlatform = null;
 				uint languageID = 0;
@@ -1413,13 +1413,13 @@ namespace BackupUtility
 					s = Inif1.ReadString("MUI", "Language", "false");
 					if (s != "false")
 					{
-						restoreData = s;
+						restoreLanguage = s;
 					}
 
 					s = Inif1.ReadString("OS", "OSVersion", "false");
 					if (s != "false")
 					{
-						OSverss = s;
+						restoreOSVersion = s;
 					}
 
 					s = Inif1.ReadString("OS", "SN", "false");
@@ -1440,35 +1440,35 @@ namespace BackupUtility
 						restorePlatform = s;
 					}
 					uint curLanguage = PAC_Reg.RegGetDWORD("HKEY_CURRENT_USER\\MUI\\CurLang");
-					if (restoreData == "English")
+					if (restoreLanguage == "English")
 					{
 						languageID = 1033;
 					}
-					else if (restoreData == "Русский")
+					else if (restoreLanguage == "Русский")
 					{
 						languageID = 1049;
 					}
-					else if (restoreData == "Deutsch")
+					else if (restoreLanguage == "Deutsch")
 					{
 						languageID = 1031;
 					}
-					else if (restoreData == "Français")
+					else if (restoreLanguage == "Français")
 					{
 						languageID = 1036;
 					}
-					else if (restoreData == "Italiano")
+					else if (restoreLanguage == "Italiano")
 					{
 						languageID = 1040;
 					}
-					else if (restoreData == "Español")
+					else if (restoreLanguage == "Español")
 					{
 						languageID = 3082;
 					}
-					else if (restoreData == "中文")
+					else if (restoreLanguage == "中文")
 					{
 						languageID = 1028;
 					}
-					else if (restoreData == "简体中文")
+					else if (restoreLanguage == "简体中文")
 					{
 						languageID = 2052;
 					}
@@ -1513,7 +1513,7 @@ namespace BackupUtility
 							return;
 						}
 					}
-					if (Sys.GetOSVersion() != OSverss)
+					if (Sys.GetOSVersion() != restoreOSVersion)
 					{
 						dr = MessageBox.Show("The OS version is different to that used for the backup data. Do you want to continue to restore these items? ", "Warning !", MessageBoxButtons.YesNo, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
 						if (dr != DialogResult.Yes)
@@ -1532,7 +1532,7 @@ namespace BackupUtility
 						dr1 = MessageBox.Show("The language used on the device is different to that of the backup data,\nso an error may occur after restore the files and the registry may need to be restored again.\nDo you want to continue to restore the OS? ", "Warning !", MessageBoxButtons.YesNo, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
 					}
 					//Upgrade the OS from 1.X to 1.8.X  will reset the registry
-					if ((Sys.GetOSVersion() != OSverss) && (SetEbootAndOs == true))
+					if ((Sys.GetOSVersion() != restoreOSVersion) && (SetEbootAndOs == true))
 					{
 						if (SetRegistry == false)
 						{
@@ -1560,7 +1560,7 @@ namespace BackupUtility
 						{
 							dr3 = MessageBox.Show("The language used on the device is different to that of the backup data.\nDo you want to continue to restore the registry? ", "Warning !", MessageBoxButtons.YesNo, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
 						}
-						if ((Sys.GetOSVersion() != OSverss) && (SetRegistry == true))
+						if ((Sys.GetOSVersion() != restoreOSVersion) && (SetRegistry == true))
 
 						{
 							dr3 = MessageBox.Show("The os version is different with backup data.\n if you still want restore registry, click Yes and maybe will cannot boot problem.\n if some problem happen after reboot, try turn on the rotart switch 1 and reboot.", "Warning !", MessageBoxButtons.YesNo, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
@@ -1617,8 +1617,8 @@ namespace BackupUtility
 						Application.DoEvents();
 					}
 
-					string msg10 = "";
-					string msg2Eboot = "";
+					string msg1Eboot = "";
+					string msg2EEPROM = "";
 					string msg3Reg = "";
 					string msg4SRAM = "";
 					string msg5Micro_SD = "";
@@ -1632,16 +1632,16 @@ namespace BackupUtility
 						{
 							try
 							{
-								msg10 = "Restore the eboot and os ok\n";
+								msg1Eboot = "Restore the eboot and os ok\n";
 								RestoreEbootAndOs(@"\Micro_SD\BackupFileTemp1\BackupNK32MB.bin");
 							}
 							catch (Exception er)
 							{
 								err = er;
-								msg10 = "Restore the eboot and os fail\n";
+								msg1Eboot = "Restore the eboot and os fail\n";
 							}
 
-							msg = msg10.Trim() + " (" + restoreitems + "/" + TotalBackupItem + ")";
+							msg = msg1Eboot.Trim() + " (" + restoreitems + "/" + TotalBackupItem + ")";
 							ShowMsg(msg, bSaveLog);
 							restoreitems++;
 						}
@@ -1665,15 +1665,15 @@ namespace BackupUtility
 						{
 							try
 							{
-								msg2Eboot = "Restore the EEPROM ok\n";
+								msg2EEPROM = "Restore the EEPROM ok\n";
 								RestoreEEPROM(@"\Micro_SD\BackupFileTemp1\EEPROM.byte", clone);
 							}
 							catch (Exception er)
 							{
 								err = er;
-								msg2Eboot = "Restore the EEPROM fail\n";
+								msg2EEPROM = "Restore the EEPROM fail\n";
 							}
-							msg = msg2Eboot.Trim() + " (" + restoreitems + "/" + TotalBackupItem + ")";
+							msg = msg2EEPROM.Trim() + " (" + restoreitems + "/" + TotalBackupItem + ")";
 							ShowMsg(msg, bSaveLog);
 							restoreitems++;
 						}
@@ -1795,7 +1795,7 @@ namespace BackupUtility
 						Directory.Delete(@"\Micro_SD\BackupFileTemp1", true);
 						if ((SetEbootAndOs == true) || (SetRegistry == true))
 						{
-							System.Windows.Forms.MessageBox.Show(msg10 + msg3Reg + msg2Eboot + msg4SRAM + msg5Micro_SD + msg6System + "Check the OK to reboot System", "Note", MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
+							System.Windows.Forms.MessageBox.Show(msg1Eboot + msg3Reg + msg2EEPROM + msg4SRAM + msg5Micro_SD + msg6System + "Check the OK to reboot System", "Note", MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
 
 
 							ShowMsg("Reboot at 2 second", bSaveLog);
@@ -1803,7 +1803,7 @@ namespace BackupUtility
 							Sys.Reboot();
 						}
 						else
-							System.Windows.Forms.MessageBox.Show(msg10 + msg3Reg + msg2Eboot + msg4SRAM + msg5Micro_SD + msg6System, "Note", MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
+							System.Windows.Forms.MessageBox.Show(msg1Eboot + msg3Reg + msg2EEPROM + msg4SRAM + msg5Micro_SD + msg6System, "Note", MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
 					}
 					else
 					{
@@ -1898,18 +1898,18 @@ namespace BackupUtility
 		public string moduletype()
 		{
 			int a = Sys.GetSlotCount();
-			string X = HardwareID();
+			string hwid = HardwareID();
 
-			if (X.Length >= 6 && X.IndexOf("WP8000", 0, 6) == 0)
+			if (hwid.Length >= 6 && hwid.IndexOf("WP8000", 0, 6) == 0)
 			{
 				this.msg1 = "WP-8" + a + "2x";
 			}
-			else if (X.Length >= 6 && X.IndexOf("WP9000", 0, 6) == 0)
+			else if (hwid.Length >= 6 && hwid.IndexOf("WP9000", 0, 6) == 0)
 			{
 				this.msg1 = "WP-9" + a + "2x";
 			}
 			else
-				this.msg1 = X;
+				this.msg1 = hwid;
 			return this.msg1;
 		}
 
@@ -2169,7 +2169,7 @@ namespace BackupUtility
 		#endregion
 
 		#region get slotmodule
-		public void ReadSlot(string[] textBoxS)
+		public void ReadSlot(string[] moduleNames)
 		{
 			string filename = @"\windows\slotmodule.ini";
 			TIniFile INI = new TIniFile(filename);
@@ -2178,7 +2178,7 @@ namespace BackupUtility
 			{
 				for (int slot = 0; slot < 8; slot++)
 				{
-					textBoxS[slot] = " ";
+					moduleNames[slot] = " ";
 					string module = new string(' ', 30);
 					int Result = Sys.GetModuleName((byte)slot, ref module);
 					if (Result == 255)
@@ -2186,7 +2186,7 @@ namespace BackupUtility
 
 						byte[] Receive = new byte[32];
 
-						textBoxS[slot] = INI.ReadString("Slot", "slot" + slot.ToString(), "");
+						moduleNames[slot] = INI.ReadString("Slot", "slot" + slot.ToString(), "");
 
 						for (int i = 0; i < 32; i++)
 						{
@@ -2195,11 +2195,11 @@ namespace BackupUtility
 					}
 					else if (Result > 0)
 					{
-						textBoxS[slot] = module;
+						moduleNames[slot] = module;
 
 						INI.DeleteKey("Slot", "slot" + slot.ToString());
 
-						INI.WriteString("Slot", "slot" + slot.ToString(), textBoxS[slot]);
+						INI.WriteString("Slot", "slot" + slot.ToString(), moduleNames[slot]);
 						module = " ";
 					}
 
@@ -2214,7 +2214,7 @@ namespace BackupUtility
 				}
 				for (int slot = 0; slot < 8; slot++)
 				{
-					textBoxS[slot] = " ";
+					moduleNames[slot] = " ";
 					string module = new string(' ', 30);
 					int Result = Sys.GetModuleName((byte)slot, ref module);
 					if (Result == 255)
@@ -2227,7 +2227,7 @@ namespace BackupUtility
 							string s1 = "";
 
 							s1 = MISC.WideString(Receive);
-							textBoxS[slot] = s1.Substring(3);
+							moduleNames[slot] = s1.Substring(3);
 							INI.WriteString("Slot", "slot" + slot.ToString(), s1.Substring(3));
 						}
 
@@ -2239,8 +2239,8 @@ namespace BackupUtility
 					}
 					else if (Result > 0)
 					{
-						textBoxS[slot] = module;
-						INI.WriteString("Slot", "slot" + slot.ToString(), textBoxS[slot]);
+						moduleNames[slot] = module;
+						INI.WriteString("Slot", "slot" + slot.ToString(), moduleNames[slot]);
 						module = " ";
 					}
 				}
